@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CrimsonShards.Structs;
+using ProjectM;
+using Stunlock.Core;
+using Unity.Collections;
+using Unity.Entities;
+using Unity.Mathematics;
+using Unity.Transforms;
+using static VAMP.Core;
+using static VAMP.Utilities;
+
+namespace CrimsonShards.Services
+{
+    /// <summary>
+    /// The constructor creates both queries and stores them in static fields. FindBags reads those
+    /// fields, so an instance must be built first.
+    /// </summary>
+    public class BagService
+    {
+        public static EntityQuery bagSearchQuery;
+        public static EntityQuery relicMapIconsQuery;
+
+        public BagService()
+        {
+            // A dropped bag must have all six components. IncludeSystems also lets system entities
+            // match.
+            EntityQueryDesc bagQueryDesc = new()
+            {
+                All = new ComponentType[]
+                {
+                    ComponentType.ReadOnly(Il2CppInterop.Runtime.Il2CppType.Of<PrefabGUID>()),
+                    ComponentType.ReadOnly(Il2CppInterop.Runtime.Il2CppType.Of<Interactable>()),
+                    ComponentType.ReadOnly(Il2CppInterop.Runtime.Il2CppType.Of<ItemPickup>()),
+                    ComponentType.ReadOnly(Il2CppInterop.Runtime.Il2CppType.Of<DestroyAfterDuration>()),
+                    ComponentType.ReadOnly(Il2CppInterop.Runtime.Il2CppType.Of<AttachedBuffer>()),
+                    ComponentType.ReadOnly(Il2CppInterop.Runtime.Il2CppType.Of<InventoryInstanceElement>())
+                },
+                Options = EntityQueryOptions.IncludeSystems
+            };
+            bagSearchQuery = EntityManager.CreateEntityQuery(bagQueryDesc);
+
+            EntityQueryDesc relicMapQueryDesc = new()
+            {
+                All = new ComponentType[]
+                {
+                    ComponentType.ReadOnly(Il2CppInterop.Runtime.Il2CppType.Of<PrefabGUID>()),
+                    ComponentType.ReadOnly(Il2CppInterop.Runtime.Il2CppType.Of<Attach>()),
+                    ComponentType.ReadOnly(Il2CppInterop.Runtime.Il2CppType.Of<MapIconData>()),
+                    ComponentType.ReadOnly(Il2CppInterop.Runtime.Il2CppType.Of<MapIconTargetEntity>()),
+                    ComponentType.ReadOnly(Il2CppInterop.Runtime.Il2CppType.Of<RelicMapIcon>())
+                },
+                Options = EntityQueryOptions.IncludeSystems
+            };
+            relicMapIconsQuery = EntityManager.CreateEntityQuery(relicMapQueryDesc);
+        }
+
+        /// <summary>
+        /// This is specifically used for shards that are dropped in the game world by
+        /// the player or when the horse dies and the bag it's kept in falls and despawns.
+        /// 
+        /// This will make it so that the script is blind to any dropped shards that are
+        /// keeping their position on the map, which should be vanilla shards only.
+        /// </summary>
+        public static void FindBags()
+        {
+            // Get all entities with bag-specific components
+            NativeArray<Entity> bagEntities = bagSearchQuery.ToEntityArray(Allocator.Temp);
+
+            // Get all entities with relic map icon components
+            NativeArray<Entity> relicMapItems = relicMapIconsQuery.ToEntityArray(Allocator.Temp);
+
+            List<float3> mapIconLocations = [];
+            foreach (var relicMapItem in relicMapItems)
+            {
+                float3 mapItemPosition = EntityUtil.Read<Translation>(relicMapItem).Value;
+                mapIconLocations.Add(mapItemPosition);
+            }
+
+            foreach (var ground in bagEntities)
+            {
+                float3 bagPosition = EntityUtil.Read<Translation>(ground).Value;
+                // A bag counts as a dropped shard only when a relic map icon sits at exactly the
+                // same position, compared by float3 equality. Bags already listed are skipped, so
+                // each one keeps the time it was first seen.
+                if (mapIconLocations.Contains(bagPosition) && !TeleportShard.DroppedShards.Exists(x => x.entity == ground))
+                {
+                    // DateTime.Now is server local time.
+                    TeleportShard.DroppedShards.Add(new DroppedShard(ground, DateTime.Now));
+                }
+            }
+        }
+    }
+}
