@@ -9,7 +9,7 @@ using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Transforms;
 using static VAMP.Core;
-using static VAMP.Utilities;
+using VAMP.Utilities;
 
 namespace CrimsonShards.Services
 {
@@ -39,7 +39,7 @@ namespace CrimsonShards.Services
                 },
                 Options = EntityQueryOptions.IncludeSystems
             };
-            bagSearchQuery = EntityManager.CreateEntityQuery(bagQueryDesc);
+            bagSearchQuery = VAMP.Core.EntityManager.CreateEntityQuery(bagQueryDesc);
 
             EntityQueryDesc relicMapQueryDesc = new()
             {
@@ -53,7 +53,7 @@ namespace CrimsonShards.Services
                 },
                 Options = EntityQueryOptions.IncludeSystems
             };
-            relicMapIconsQuery = EntityManager.CreateEntityQuery(relicMapQueryDesc);
+            relicMapIconsQuery = VAMP.Core.EntityManager.CreateEntityQuery(relicMapQueryDesc);
         }
 
         /// <summary>

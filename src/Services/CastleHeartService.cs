@@ -26,7 +26,7 @@ public class CastleHeartService
     /// </summary>
     public CastleHeartService()
     {
-        var entityManager = EntityManager;
+        var entityManager = VAMP.Core.EntityManager;
         EntityQueryDesc queryDesc = new()
         {
             All = CastleHeartComponent,
@@ -49,7 +49,7 @@ public class CastleHeartService
             foreach (var heart in heartEntities)
             {
                 // Skips hearts destroyed after the array was taken.
-                if (EntityManager.Exists(heart))
+                if (VAMP.Core.EntityManager.Exists(heart))
                 {
                     yield return heart;
                 }
