@@ -125,12 +125,12 @@ class TeleportRequestPatch
             {
                 var timeSinceLastMessage = (now - lastWarning.lastMessageTime).TotalSeconds;
                 
-                // Any attempt within 30 seconds of the last one resets the timer. Attempts at 0s,
-                // 20s and 40s give one warning, at 0s.
+                // An attempt within 30 seconds of the last message sends nothing and keeps that
+                // message's time. Attempts at 0s, 20s and 40s give warnings at 0s and 40s.
                 if (timeSinceLastMessage < 30)
                 {
                     // Less than 30 seconds - mark that they typed more and keep counting
-                    LastWarningTimes[platformId] = (now, true);
+                    LastWarningTimes[platformId] = (lastWarning.lastMessageTime, true);
                 }
                 else
                 {
