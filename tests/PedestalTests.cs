@@ -46,7 +46,7 @@ public class PedestalTests
     [Fact]
     public void PedestalWhoseOwnerIsGoneIsSkipped()
     {
-        Host.World.Value.Execute("join Gail");
+        Host.Play("join Gail");
         var gone = Core.EntityManager.CreateEntity();
         Core.EntityManager.DestroyEntity(gone);
         Server.Server.Spawn(Prefabs.TM_Castle_Container_Specialized_Soulshards_Dracula, new TileModel(), new CastleBuildingAttachSettings(),
