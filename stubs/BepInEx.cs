@@ -60,8 +60,9 @@ namespace BepInEx.Configuration
                     else if (line.Contains('='))
                     {
                         var parts = line.Split('=', 2);
-                        values[(section, parts[0].Trim())] = parts[1].Trim();
-                        if (comments.Count > 0) descriptions[(section, parts[0].Trim())] = string.Join(Environment.NewLine, comments);
+                        var key = (section, parts[0].Trim());
+                        values[key] = parts[1].Trim();
+                        if (comments.Count > 0) descriptions[key] = string.Join(Environment.NewLine, comments);
                         comments.Clear();
                     }
                 }

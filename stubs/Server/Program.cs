@@ -64,24 +64,26 @@ public class Server
         {
             var character = Spawn(new PlayerCharacter { Name = words[1] }, new Translation(), new LastTranslation(),
                 new InventoryBuffer { Items = [] }, new CurrentWorldRegion());
-            users[words[1]] = Spawn(new User
+            var joined = Spawn(new User
             {
                 CharacterName = words[1],
                 PlatformId = (ulong)users.Count + 1,
                 LocalCharacter = new NetworkedEntity { _Entity = character }
             });
-            character.Write(character.Read<PlayerCharacter>() with { UserEntity = users[words[1]] });
+            users[words[1]] = joined;
+            character.Write(character.Read<PlayerCharacter>() with { UserEntity = joined });
             Console.WriteLine($"{words[1]} joined.");
             return;
         }
 
-        var user = users[words[1]].Read<User>();
+        var userEntity = users[words[1]];
+        var user = userEntity.Read<User>();
         var player = user.LocalCharacter._Entity;
         switch (words[0])
         {
             case "pedestal":
                 Spawn(Prefab("TM_Castle_Container_Specialized_Soulshards_", words[2]), new TileModel(), new CastleBuildingAttachSettings(),
-                    new NameableInteractable(), new Interactable(), new UserOwner { Owner = new NetworkedEntity { _Entity = users[words[1]] } });
+                    new NameableInteractable(), new Interactable(), new UserOwner { Owner = new NetworkedEntity { _Entity = userEntity } });
                 break;
             case "give":
                 player.Read<InventoryBuffer>().Items.Add(Prefab("Item_MagicSource_SoulShard_", words[2]));
