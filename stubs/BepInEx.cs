@@ -44,6 +44,7 @@ namespace BepInEx.Configuration
         private readonly string path;
         private readonly Dictionary<(string Section, string Key), string> values = new();
         private readonly Dictionary<(string Section, string Key), string> descriptions = new();
+        private readonly HashSet<(string Section, string Key)> bound = new();
 
         /// <summary>Reads the file when it exists, keeping every value and the comment lines above it.</summary>
         public ConfigFile(string path, bool saveOnInit)
@@ -74,14 +75,16 @@ namespace BepInEx.Configuration
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             values.TryAdd((section, key), Format(defaultValue));
+            bound.Add((section, key));
             descriptions[(section, key)] = $"## {description.Replace("\n", Environment.NewLine + "## ")}{Environment.NewLine}# Default value: {Format(defaultValue)}";
             Save();
             return new ConfigEntry<T>(this, (section, key));
         }
 
+        /// <summary>The entry of a setting bound on this object; a value only read from the file is not one.</summary>
         public bool TryGetEntry<T>(string section, string key, out ConfigEntry<T> entry)
         {
-            entry = values.ContainsKey((section, key)) ? new ConfigEntry<T>(this, (section, key)) : null;
+            entry = bound.Contains((section, key)) ? new ConfigEntry<T>(this, (section, key)) : null;
             return entry != null;
         }
 

@@ -233,13 +233,14 @@ namespace CrimsonShards.Structs
             // Check the original config file
             string originalConfigPath = System.IO.Path.Combine(BepInEx.Paths.ConfigPath, "CrimsonShards.cfg");
             // When CrimsonShards.cfg exists in the BepInEx config folder, it is opened again for
-            // every entry. A value that TryGetEntry finds under the same section and key replaces
-            // the bound one.
+            // every entry and the key is bound there too, as TryGetEntry finds bound keys only. The
+            // value it finds under the same section and key replaces the bound one.
             if (System.IO.File.Exists(originalConfigPath))
             {
                 // The second argument is saveOnInit, so BepInEx writes this file as soon as it is
                 // opened.
                 var originalConfigFile = new ConfigFile(originalConfigPath, true);
+                originalConfigFile.Bind(section, key, defaultValue, description);
                 if (originalConfigFile.TryGetEntry<T>(section, key, out var originalEntry))
                 {
                     entry.Value = originalEntry.Value;
