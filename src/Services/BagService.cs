@@ -78,16 +78,16 @@ namespace CrimsonShards.Services
                 mapIconLocations.Add(mapItemPosition);
             }
 
-            foreach (var ground in bagEntities)
+            foreach (var bagEntity in bagEntities)
             {
-                float3 bagPosition = EntityUtil.Read<Translation>(ground).Value;
+                float3 bagPosition = EntityUtil.Read<Translation>(bagEntity).Value;
                 // A bag counts as a dropped shard only when a relic map icon sits at exactly the
                 // same position, compared by float3 equality. Bags already listed are skipped, so
                 // each one keeps the time it was first seen.
-                if (mapIconLocations.Contains(bagPosition) && !TeleportShard.DroppedShards.Exists(x => x.entity == ground))
+                if (mapIconLocations.Contains(bagPosition) && !TeleportShard.DroppedShards.Exists(x => x.entity == bagEntity))
                 {
                     // DateTime.Now is server local time.
-                    TeleportShard.DroppedShards.Add(new DroppedShard(ground, DateTime.Now));
+                    TeleportShard.DroppedShards.Add(new DroppedShard(bagEntity, DateTime.Now));
                 }
             }
         }

@@ -42,12 +42,12 @@ class TeleportRequestPatch
         if (!Settings.FootballMode.Value)
             return;
             
-        var entitys = __instance._TeleportRequestQuery.ToEntityArray(Allocator.Temp);
-        foreach (var entity in entitys)
+        var entities = __instance._TeleportRequestQuery.ToEntityArray(Allocator.Temp);
+        foreach (var entity in entities)
         {
             CheckTeleportRequest(entity);
         }
-        entitys.Dispose();
+        entities.Dispose();
     }
 
     static void CheckTeleportRequest(Entity entity)
@@ -202,10 +202,10 @@ class TeleportRequestPatch
         }
 
         // Get tracked relic guids from playerName's Football entries, hashset for quick lookup
-        var trackedShardTypeList = Plugin.DB.Footballs.Values.Where(x => x.PlayerName == playerName).Select(x => x.RelicType).ToHashSet();
+        var trackedShardTypes = Plugin.DB.Footballs.Values.Where(x => x.PlayerName == playerName).Select(x => x.RelicType).ToHashSet();
         
-        if (debugMode) Plugin.LogInstance.LogInfo($"Player {playerName} has {trackedShardTypeList.Count} tracked relic types");
-        foreach (var trackedType in trackedShardTypeList)
+        if (debugMode) Plugin.LogInstance.LogInfo($"Player {playerName} has {trackedShardTypes.Count} tracked relic types");
+        foreach (var trackedType in trackedShardTypes)
         {
             if (debugMode) Plugin.LogInstance.LogInfo($"  - Tracked relic: {trackedType}");
         }
@@ -219,7 +219,7 @@ class TeleportRequestPatch
             if (hasItem)
             {
                 // Check if this shard is tracked for this player
-                bool isTracked = trackedShardTypeList.Contains(guid.GuidHash);
+                bool isTracked = trackedShardTypes.Contains(guid.GuidHash);
                 if (debugMode) Plugin.LogInstance.LogInfo($"  - Shard {guid.LookupName()} found in inventory, tracked = {isTracked}");
                 
                 if (!isTracked)
