@@ -46,8 +46,7 @@ static class PedestalCommands
         // Initialize query only once
         if (!queryInitialized)
         {
-            var entityManager = VAMP.Core.EntityManager;
-            pedestalQuery = entityManager.CreateEntityQuery(new EntityQueryDesc[] { pedestalQueryDesc });
+            pedestalQuery = VAMP.Core.EntityManager.CreateEntityQuery(new EntityQueryDesc[] { pedestalQueryDesc });
             queryInitialized = true;
         }
 
@@ -79,8 +78,7 @@ static class PedestalCommands
                     if (castleOwner.Owner._Entity != Entity.Null)
                     {
                         // Check if the owner entity exists before trying to read it
-                        var entityManager = VAMP.Core.EntityManager;
-                        if (entityManager.Exists(castleOwner.Owner._Entity))
+                        if (VAMP.Core.EntityManager.Exists(castleOwner.Owner._Entity))
                         {
                             // Get owner's character name from network User component
                             var ownerUser = EntityUtil.Read<User>(castleOwner.Owner._Entity);
@@ -135,7 +133,7 @@ static class PedestalCommands
                 // Every chunk is measured as if the total line were appended, so chunks end early
                 // enough for the last one to carry it.
                 string proposedMessage = $"{messageBuilder}{(messageBuilder.Length > 0 ? ", " : "")}{name}";
-                string messageToCheck = isFirstMessage ? $"{prefix}{proposedMessage}\n{totalLine}" : $"{proposedMessage}\n{totalLine}";
+                string messageToCheck = $"{prefix}{proposedMessage}\n{totalLine}";
 
                 // If adding this name would exceed the limit, send current message and start new one
                 if (messageBuilder.Length > 0 && messageToCheck.Length > maxChatLength)

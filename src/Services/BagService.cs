@@ -74,8 +74,7 @@ namespace CrimsonShards.Services
             List<float3> mapIconLocations = [];
             foreach (var relicMapItem in relicMapItems)
             {
-                float3 mapItemPosition = EntityUtil.Read<Translation>(relicMapItem).Value;
-                mapIconLocations.Add(mapItemPosition);
+                mapIconLocations.Add(EntityUtil.Read<Translation>(relicMapItem).Value);
             }
 
             foreach (var bagEntity in bagEntities)

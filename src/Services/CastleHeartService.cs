@@ -26,13 +26,12 @@ public class CastleHeartService
     /// </summary>
     public CastleHeartService()
     {
-        var entityManager = VAMP.Core.EntityManager;
         EntityQueryDesc queryDesc = new()
         {
             All = CastleHeartComponent,
             Options = EntityQueryOptions.IncludeDisabledEntities
         };
-        HeartQuery = entityManager.CreateEntityQuery(queryDesc);
+        HeartQuery = VAMP.Core.EntityManager.CreateEntityQuery(queryDesc);
     }
 
     /// <summary>

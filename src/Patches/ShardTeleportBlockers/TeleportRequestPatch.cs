@@ -58,7 +58,7 @@ class TeleportRequestPatch
         var playerCharacter = teleportationRequest.PlayerEntity.Read<PlayerCharacter>();
         var playerName = playerCharacter.Name.ToString();
 
-        var worldRegion = PlayerService.PlayerFromUser(teleportationRequest.PlayerEntity.Read<PlayerCharacter>().UserEntity.Read<User>()).GetWorldZone();
+        var worldRegion = PlayerService.PlayerFromUser(playerCharacter.UserEntity.Read<User>()).GetWorldZone();
         // Players in the shadow plane may always teleport.
         if (worldRegion == WorldRegionType.ShadowPlane)
         {
