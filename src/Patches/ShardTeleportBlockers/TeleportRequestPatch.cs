@@ -97,7 +97,7 @@ class TeleportRequestPatch
         }
     }
     
-    // Focus: simply destroy travel request when shard checks fail
+    // Destroys the travel request when the shard checks fail
     static void DestroyRequest(Entity entity, TeleportationRequest teleportationRequest)
     {   
         // debug mode, output properties to chat
